@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Encore.BL.Validation.Interface;
 using Encore.DAL.Interface;

@@ -81,7 +81,7 @@ namespace Encore.BL.Wrappers
                         _ioda.UpdateOffice(officeDetail);
                     }
 
-                    var appConfigFacade = AppConfigFacade.Factory();
+                    var appConfigFacade = new AppConfigManager();
                     // Settings are saved even when office validation failed; the exception below
                     // then rolls back both.
                     resultsTSettings = appConfigFacade.SaveEntitySettings(officeSettings);
@@ -183,6 +183,11 @@ namespace Encore.BL.Wrappers
         public OfficeTypes GetOfficeTypeByID(int officeID)
         {
             return _ioda.GetOfficeTypeByID(officeID);
+        }
+
+        public int GetOfficeIdByPersonId(int personId)
+        {
+            return _ioda.GetOfficeIdByPersonId(personId);
         }
 
         [SuppressMessage("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]

@@ -74,7 +74,7 @@ namespace Encore.BL.Wrappers
                 // clinician's office.
                 if (patient.DmeOffice.Id < 1)
                 {
-                    OfficeManagement om = new OfficeManagement();
+                    OfficeManager om = new OfficeManager();
                     patient.DmeOffice.Id = om.GetOfficeIdByPersonId(patient.PrimaryClinician.AssociatedPerson.Id);
                 }
                 // Demographics are read before UpdatePatient so the stored doctor, PCP and
@@ -101,7 +101,7 @@ namespace Encore.BL.Wrappers
                         ipda.AssignPatientToUser(patient.AssociatedPerson.Id, patient.Pcp.AssociatedPerson.Id);
                     }
                 }
-                var appConfigFacade = AppConfigFacade.Factory();
+                var appConfigFacade = new AppConfigManager();
                 // The validation results of this save are ignored here; the overload above
                 // validated the settings first.
                 appConfigFacade.SaveEntitySettings(patientSettings);
@@ -136,7 +136,7 @@ namespace Encore.BL.Wrappers
                     patientFacade.UpdateAllPatientSummarizedData(patient.PatientID);
                     AuditBL.LogAudit(UserAction.UpdatePatient, 
                         ipda.GetPatientCompanyId(patient.PatientID),
-                        iofficeDataAccess.GetOfficeIdByPersonId(patient.PatientID), 0, patient.PatientID, string.Empty);
+                        iofficeDataAccess.GetOfficeIdByPersonId(patient.AssociatedPerson.Id), 0, patient.PatientID, string.Empty);
                 }
 
                 t.CommitTransaction();
