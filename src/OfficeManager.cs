@@ -126,6 +126,8 @@ namespace Encore.BL.Wrappers
                 {
                     //rollback transaction
                     t.RollbackTransaction();
+                    if (results.IsValid)
+                        throw;
                 }
             }
             return results;

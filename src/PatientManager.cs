@@ -144,8 +144,7 @@ namespace Encore.BL.Wrappers
             catch
             {
                 t.RollbackTransaction();
-                // Unlike the office update, the exception is rethrown after rollback so the caller
-                // sees the failure.
+                // Rethrown after rollback so the caller sees the failure.
                 throw;
             }
         }

@@ -57,7 +57,6 @@ namespace Encore.Tests
             }
         }
 
-        // The values of a row joined by spaces, the rows by '|'.
         private static string Dump(string sql, object param = null)
         {
             return string.Join("|", Db.Query<dynamic>(sql, param).Select(row => string.Join(" ", ((IDictionary<string, object>)row).Values)));
@@ -87,7 +86,6 @@ namespace Encore.Tests
             return format.Name + " " + image.Width + " " + image.Height;
         }
 
-        // The keys of the results, empty when they are valid.
         private string UpdateOffice(int officeId, string name, string externalID, TimeZone timeZone, string startOfDayHour, byte[] logo)
         {
             OfficeDetail officeDetail = new OfficeDetail { OfficeId = officeId, CompanyId = 1, OfficeName = name, ExternalID = externalID, TimeZone = timeZone };
@@ -139,6 +137,7 @@ namespace Encore.Tests
             Assert.Equal("errOfficeExternalIDExists", UpdateOffice(1, "North", "S-2", TimeZone.Central, null, Png()));
             Assert.Equal("errOfficeNameRequired", UpdateOffice(1, "", "N-1", TimeZone.Central, "6", Png()));
             Assert.Equal("errEntitySettingValueOutOfRange", UpdateOffice(1, "North Side", "N-1", TimeZone.Central, "25", Png()));
+            Assert.Throws<NullReferenceException>(() => UpdateOffice(1, "North", "N-1", TimeZone.Central, "6", null));
             Assert.Equal("1 North N-1 1|2 South S-2 3|1", Dump(Offices) + "|" + Dump("SELECT COUNT(*) FROM EntitySettings") + Dump(Queue));
 
             // Another zone of the same offset; an empty logo keeps the stored one.
