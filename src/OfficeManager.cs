@@ -136,9 +136,7 @@ namespace Encore.BL.Wrappers
         public void SetOfficeLogo(int officeId, byte[] logo)
         {
             // The logo is reduced to a 140 by 100 thumbnail before storing.
-            byte[] GIF = Utility.GetThumbnail(140, 100, logo);
-
-            _ioda.SetOfficeLogo(officeId, GIF);
+            _ioda.SetOfficeLogo(officeId, Utility.GetThumbnail(140, 100, logo));
 
         }
 
@@ -229,9 +227,7 @@ namespace Encore.BL.Wrappers
             string ruleExpression = sda.GetRuleExpression("InteractiveLogin");
 
 
-            var users = _ioda.GetUsersByOffice(officeId, userStatus, ruleExpression);
-          
-            return users;
+            return _ioda.GetUsersByOffice(officeId, userStatus, ruleExpression);
         }
 
 

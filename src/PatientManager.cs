@@ -68,7 +68,7 @@ namespace Encore.BL.Wrappers
             {
                 // Old time-zone offset and start-of-day hour are read before any write so they can
                 // be compared with the values after the update.
-                Encore.DataContainers.EncoreTimeZone tzOffsetPatientOld = iofficeDataAccess.GetTzOffsetByPatient(patient.PatientID);
+                EncoreTimeZone tzOffsetPatientOld = iofficeDataAccess.GetTzOffsetByPatient(patient.PatientID);
                 int startOfDayHourPatientOld = ipda.GetPatientStartOfDayHour(patient.PatientID);
                 // An office id below 1 means none is set; it is derived from the primary
                 // clinician's office.
@@ -105,7 +105,7 @@ namespace Encore.BL.Wrappers
                 // The validation results of this save are ignored here; the overload above
                 // validated the settings first.
                 appConfigFacade.SaveEntitySettings(patientSettings);
-                Encore.DataContainers.EncoreTimeZone tzOffsetPatientNew = iofficeDataAccess.GetTzOffsetByPatient(patient.PatientID);
+                EncoreTimeZone tzOffsetPatientNew = iofficeDataAccess.GetTzOffsetByPatient(patient.PatientID);
                 int startOfDayHourPatientNew = ipda.GetPatientStartOfDayHour(patient.PatientID);
                 if (tzOffsetPatientOld.TimeZoneOffset != tzOffsetPatientNew.TimeZoneOffset
                 || startOfDayHourPatientOld != startOfDayHourPatientNew)
