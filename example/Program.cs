@@ -15,7 +15,7 @@ using TimeZone = Encore.DataContainers.TimeZone;
 
 namespace Encore.Example
 {
-    // A front end's part: the rows that other parts of the product would have made, then each job once.
+    // A front end's part: the rows that other parts of the product would have made, then each public method once.
     internal class Program
     {
         private static void Main()
@@ -61,9 +61,9 @@ namespace Encore.Example
             Console.WriteLine("GetOfficeTypeByID: " + officeManager.GetOfficeTypeByID(1));
         }
 
-        private static void Print(string job, ValidationResults results)
+        private static void Print(string method, ValidationResults results)
         {
-            Console.WriteLine(job + ": " + (results.IsValid ? "valid" : string.Join(", ", results.Select(result => result.Key))));
+            Console.WriteLine(method + ": " + (results.IsValid ? "valid" : string.Join(", ", results.Select(result => result.Key))));
         }
     }
 }
